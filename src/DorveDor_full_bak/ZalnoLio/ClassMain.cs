@@ -80,7 +80,7 @@ namespace spaceNameMain
                 && args[0] == "Debug")
                 m_remoteDebuggingPort = args[1];
 
-            string pathToCheck = _cVersionsUrl + "/" + m_appName + "/" + updateItem + ".json?" + DateTime.Now.Ticks / 600000000;
+            string pathToCheck = _pf_SettingsHandler("get", "versionsURL", "") + "/" + m_appName + "/" + updateItem + ".json?" + DateTime.Now.Ticks / 600000000;
             String HTMLcode = "";
             try
             {

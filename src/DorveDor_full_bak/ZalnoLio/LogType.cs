@@ -1,0 +1,8 @@
+namespace spaceNameMain
+{
+    public enum LogType
+    {
+        Info,
+        Error
+    }
+}
