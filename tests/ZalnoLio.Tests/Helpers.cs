@@ -5,8 +5,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
-using ZalnoLio;
+using spaceNameMain;
 
 namespace ZalnoLio.Tests
 {
@@ -71,19 +72,44 @@ namespace ZalnoLio.Tests
             return folder;
         }
 
-        public static string Log(string folder)
+        public static string Read(string folder, string file)
         {
-            string path = Path.Combine(folder, "ZalnoLio.txt");
+            string path = Path.Combine(folder, file);
             return File.Exists(path) ? File.ReadAllText(path) : "";
         }
 
-        // Starts the program's own window in this process, against a version server.
-        public static Form1 StartForm(TestServer server)
+        public static bool WaitUntil(Func<bool> condition)
         {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        // Starts the program's own window in this process, against a version server, and by default
+        // waits until the page is ready. The page bridge's flags start as in a new process.
+        public static Form1 StartForm(TestServer server, bool waitForPage = true)
+        {
+            CallbackObjectForJs.bExitWithoutPrompt = true;
+            CallbackObjectForJs.bUseJavascript = false;
             Properties.Settings.Default["versionsURL"] = server.Url;
             Form1 form = new Form1(new string[0]);
             form.Show();
+            if (waitForPage)
+                WaitUntil(() => CallbackObjectForJs.bUseJavascript);
             return form;
+        }
+
+        // Runs ZalnoLio.exe as a process from the working folder, with versionsURL set in its config.
+        public static Process RunProgram(string folder, string versionsUrl)
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string file in new[] { "ZalnoLio.exe", "CefSharp.dll", "Newtonsoft.Json.dll", "NewVersionLauncher.exe" })
+                File.Copy(Path.Combine(bin, file), Path.Combine(folder, file));
+            string config = File.ReadAllText(Path.Combine(bin, "ZalnoLio.exe.config"));
+            File.WriteAllText(Path.Combine(folder, "ZalnoLio.exe.config"), config.Replace("https://download3.appdomain.example/SetupsNew", versionsUrl));
+            ProcessStartInfo info = new ProcessStartInfo("mono", "ZalnoLio.exe") { WorkingDirectory = folder, UseShellExecute = false };
+            info.EnvironmentVariables["TEMP"] = folder;
+            return Process.Start(info);
         }
     }
 }

@@ -1,5 +1,9 @@
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using spaceNameMain;
 using Xunit;
 
@@ -22,6 +26,35 @@ namespace ZalnoLio.Tests
         }
 
         [Fact]
+        public void UpdateHandOffStartsTheLauncherAndExits()
+        {
+            string folder = Harness.NewWorkingFolder();
+            using (TestServer server = TestServer.Versions("0.0.0.1"))
+            using (Process program = Harness.RunProgram(folder, server.Url))
+            {
+                Assert.True(program.WaitForExit(30000));
+                Assert.True(Harness.WaitUntil(() => Harness.Read(folder, "NewVersionLauncher.log") == "update ZalnoLio version\n"));
+            }
+        }
+
+        [Fact]
+        public void UnreachableVersionServerIsLogged()
+        {
+            string folder = Harness.NewWorkingFolder();
+            using (Process program = Harness.RunProgram(folder, "http://127.0.0.1:" + TestServer.FreePort()))
+            {
+                try
+                {
+                    Assert.True(Harness.WaitUntil(() => Harness.Read(folder, "ZalnoLio.txt").Contains(": Error:\t")));
+                }
+                finally
+                {
+                    program.Kill();
+                }
+            }
+        }
+
+        [Fact]
         public void MainWindowShowsTheCasinoPageWithItsLanguage()
         {
             string folder = Harness.NewWorkingFolder();
@@ -31,12 +64,101 @@ namespace ZalnoLio.Tests
                 using (Form1 form = Harness.StartForm(server))
                 {
                     Assert.Equal("ZalnoLio", form.Text);
-                    Assert.Equal(new System.Drawing.Size(1000, 800), form.MinimumSize);
+                    Assert.Equal(new Size(1000, 800), form.MinimumSize);
                     Assert.Equal("https://app.appdomain.example/app/reg/ZalnoLio/?dwapp=true", ClassMain.browser.Text);
                 }
                 File.WriteAllText(Path.Combine(folder, "Lang.txt"), "de");
                 using (Form1 form = Harness.StartForm(server))
                     Assert.Equal("https://app.appdomain.example/app/reg/ZalnoLio/?m_Lang=de&dwapp=true", ClassMain.browser.Text);
+            }
+        }
+
+        [Fact]
+        public void WindowPlacementIsSavedOnCloseAndRestoredNormal()
+        {
+            Harness.NewWorkingFolder();
+            using (TestServer server = TestServer.Versions(Harness.Version))
+            {
+                Form1 form = Harness.StartForm(server);
+                form.WindowState = FormWindowState.Normal;
+                form.Location = new Point(30, 40);
+                form.Size = new Size(1100, 900);
+                form.Close();
+                Assert.True(Harness.WaitUntil(() => form.IsDisposed));
+                using (Form1 next = Harness.StartForm(server))
+                {
+                    Assert.Equal(FormWindowState.Normal, next.WindowState);
+                    Assert.Equal(new Point(30, 40), next.Location);
+                    Assert.Equal(new Size(1100, 900), next.Size);
+                }
+                Properties.Settings.Default.F1State = FormWindowState.Minimized;
+                using (Form1 next = Harness.StartForm(server))
+                    Assert.Equal(FormWindowState.Normal, next.WindowState);
+            }
+        }
+
+        [Fact]
+        public void OldInstallIsRemovedShortlyAfterStart()
+        {
+            string folder = Harness.NewWorkingFolder();
+            string uninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\ZalnoLio";
+            System.Environment.SetEnvironmentVariable("ProgramFiles(x86)", folder);
+            File.WriteAllText("tracelog.cfg", "");
+            Directory.CreateDirectory(Path.Combine(folder, "ZalnoLio"));
+            File.WriteAllText(Path.Combine(folder, "ZalnoLio", "Uninstall.exe"), "");
+            Directory.CreateDirectory(Path.Combine(folder, "Programs", "ZalnoLio"));
+            Registry.LocalMachine.CreateSubKey(uninstallKey).Dispose();
+            using (TestServer server = TestServer.Versions(Harness.Version))
+            using (Harness.StartForm(server))
+                Assert.True(Harness.WaitUntil(() => Harness.Read(folder, "ZalnoLio.txt").Contains("Process of aninstall old sofware completed")));
+            Assert.False(Directory.Exists(Path.Combine(folder, "Programs", "ZalnoLio")));
+            Assert.False(Directory.Exists(Path.Combine(folder, "ZalnoLio")));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(uninstallKey));
+            Assert.Contains("Registry uninstall link", Harness.Read(folder, "ZalnoLio.txt"));
+        }
+
+        [Fact]
+        public void TraceLogHoldsInfoLinesOnlyWithTracelogCfg()
+        {
+            string folder = Harness.NewWorkingFolder();
+            using (TestServer server = TestServer.Versions(Harness.Version))
+            {
+                using (Harness.StartForm(server))
+                    Assert.DoesNotContain("Info", Harness.Read(folder, "ZalnoLio.txt"));
+                File.WriteAllText("tracelog.cfg", "");
+                using (Harness.StartForm(server))
+                    Assert.Contains(": Info:\topening https://app.appdomain.example/app/reg/ZalnoLio/?dwapp=true", Harness.Read(folder, "ZalnoLio.txt"));
+            }
+        }
+
+        [Fact]
+        public void CustomSkinNamesTheTestCasino()
+        {
+            Harness.NewWorkingFolder();
+            File.WriteAllText("customskin.cfg", "Skin");
+            ClassMain.m_appName = "TestCasino";
+            try
+            {
+                using (TestServer server = TestServer.Versions(Harness.Version))
+                using (Form1 form = Harness.StartForm(server))
+                    Assert.Equal("Skin", form.Text);
+            }
+            finally
+            {
+                ClassMain.m_appName = "ZalnoLio";
+            }
+        }
+
+        [Fact]
+        public void UrlIsValidOnlyBelow400()
+        {
+            using (TestServer ok = new TestServer(200, "ok"))
+            using (TestServer missing = new TestServer(404, ""))
+            using (TestServer failing = new TestServer(500, ""))
+            {
+                Assert.True(new ClassMain().UrlIsValid(ok.Url));
+                Assert.False(new ClassMain().UrlIsValid(missing.Url));
+                Assert.False(new ClassMain().UrlIsValid(failing.Url));
             }
         }
     }
