@@ -13,6 +13,13 @@ namespace CefSharp
     {
         public static void EnableHighDPISupport() { }
         public static void Initialize(CefSettings settings) { }
+
+        private static readonly IRequestContext globalRequestContext = new RequestContext(null, null);
+
+        public static IRequestContext GetGlobalRequestContext()
+        {
+            return globalRequestContext;
+        }
     }
 
     public class CefSettings
@@ -42,6 +49,12 @@ namespace CefSharp
         {
             Objects[name] = objectToBind;
         }
+    }
+
+    // Plugins never load here, so a request context keeps neither its parent nor its handler.
+    public class RequestContext : IRequestContext
+    {
+        public RequestContext(IRequestContext otherContext, IRequestContextHandler requestContextHandler) { }
     }
 
     public class JavascriptResponse
@@ -130,6 +143,10 @@ namespace CefSharp.WinForms
         public ChromiumWebBrowser(string address)
         {
             this.address = address;
+        }
+
+        public ChromiumWebBrowser(string address, IRequestContext requestContext) : this(address)
+        {
         }
 
         public IRenderProcessMessageHandler RenderProcessMessageHandler { get; set; }

@@ -161,6 +161,7 @@ namespace spaceNameMain
             if (CallbackObjectForJs.bUseJavascript)
             {
                 //not wait for result
+                startExitFunctionErrorTimer();
                 browser.GetMainFrame().EvaluateScriptAsync("window.desktopAppAPI.popUpExitGameModal()", "about:blank", 1).ContinueWith(t1 =>
                 {
                     CefSharp.JavascriptResponse javascriptResponse = t1.Result;
@@ -339,7 +340,7 @@ namespace spaceNameMain
             }
             Log("opening " + address, LogType.Info);
 
-            browser = new ChromiumWebBrowser(address);
+            browser = new ChromiumWebBrowser(address, new RequestContext(Cef.GetGlobalRequestContext(), new MyRequestContextHandler()));
             browser.RenderProcessMessageHandler = new MyRenderProcessMessageHandler();
             browser.JsDialogHandler = new MyJsDialogHandler();
 
@@ -523,7 +524,7 @@ namespace spaceNameMain
             return bFillash;
         }
     }
-    public class MyContextHandler : IRequestHandler
+    public class MyContextHandler : IRequestHandler, IResourceRequestHandler
     {
         public bool GetAuthCredentials(IWebBrowser chromiumWebBrowser, IBrowser browser, string originUrl, bool isProxy, string host, int port, string realm, string scheme, IAuthCallback callback)
         {
@@ -531,7 +532,7 @@ namespace spaceNameMain
         }
         public IResourceRequestHandler GetResourceRequestHandler(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool isNavigation, bool isDownload, string requestInitiator, ref bool disableDefaultHandling)
         {
-            return null;
+            return this;
         }
         public bool OnBeforeBrowse(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool userGesture, bool isRedirect)
         {
