@@ -99,8 +99,9 @@ namespace ZalnoLio.Tests
             return form;
         }
 
-        // Runs ZalnoLio.exe as a process from the working folder, with versionsURL set in its config.
-        public static Process RunProgram(string folder, string versionsUrl)
+        // Runs ZalnoLio.exe as a process from the working folder, with versionsURL set in its config;
+        // without rights, a root runner drops its capabilities first, as a user who is no administrator.
+        public static Process RunProgram(string folder, string versionsUrl, bool withoutRights = false)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             foreach (string file in new[] { "ZalnoLio.exe", "CefSharp.dll", "Newtonsoft.Json.dll", "NewVersionLauncher.exe" })
@@ -108,6 +109,11 @@ namespace ZalnoLio.Tests
             string config = File.ReadAllText(Path.Combine(bin, "ZalnoLio.exe.config"));
             File.WriteAllText(Path.Combine(folder, "ZalnoLio.exe.config"), config.Replace("https://download3.appdomain.example/SetupsNew", versionsUrl));
             ProcessStartInfo info = new ProcessStartInfo("mono", "ZalnoLio.exe") { WorkingDirectory = folder, UseShellExecute = false };
+            if (withoutRights && Environment.UserName == "root")
+            {
+                info.FileName = "setpriv";
+                info.Arguments = "--bounding-set -all --inh-caps -all mono ZalnoLio.exe";
+            }
             info.EnvironmentVariables["TEMP"] = folder;
             return Process.Start(info);
         }

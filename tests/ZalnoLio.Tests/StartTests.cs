@@ -100,13 +100,18 @@ namespace ZalnoLio.Tests
         [Fact]
         public void OldInstallIsRemovedShortlyAfterStart()
         {
-            string folder = Harness.NewWorkingFolder();
+            string OldInstall()
+            {
+                string newFolder = Harness.NewWorkingFolder();
+                System.Environment.SetEnvironmentVariable("ProgramFiles(x86)", newFolder);
+                Directory.CreateDirectory(Path.Combine(newFolder, "ZalnoLio"));
+                File.WriteAllText(Path.Combine(newFolder, "ZalnoLio", "Uninstall.exe"), "");
+                Directory.CreateDirectory(Path.Combine(newFolder, "Programs", "ZalnoLio"));
+                return newFolder;
+            }
+            string folder = OldInstall();
             string uninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\ZalnoLio";
-            System.Environment.SetEnvironmentVariable("ProgramFiles(x86)", folder);
             File.WriteAllText("tracelog.cfg", "");
-            Directory.CreateDirectory(Path.Combine(folder, "ZalnoLio"));
-            File.WriteAllText(Path.Combine(folder, "ZalnoLio", "Uninstall.exe"), "");
-            Directory.CreateDirectory(Path.Combine(folder, "Programs", "ZalnoLio"));
             Registry.LocalMachine.CreateSubKey(uninstallKey).Dispose();
             using (TestServer server = TestServer.Versions(Harness.Version))
             using (Harness.StartForm(server))
@@ -115,6 +120,24 @@ namespace ZalnoLio.Tests
             Assert.False(Directory.Exists(Path.Combine(folder, "ZalnoLio")));
             Assert.Null(Registry.LocalMachine.OpenSubKey(uninstallKey));
             Assert.Contains("Registry uninstall link", Harness.Read(folder, "ZalnoLio.txt"));
+
+            // Without the rights to remove the old install, the error is logged and the program stays open.
+            folder = OldInstall();
+            Process.Start("chmod", "555 " + Path.Combine(folder, "Programs")).WaitForExit();
+            using (TestServer server = TestServer.Versions(Harness.Version))
+            using (Process program = Harness.RunProgram(folder, server.Url, withoutRights: true))
+            {
+                try
+                {
+                    Assert.True(Harness.WaitUntil(() => Harness.Read(folder, "ZalnoLio.txt").Contains(": Error:\tAccess to the path")));
+                    Assert.False(program.HasExited);
+                }
+                finally
+                {
+                    if (!program.HasExited)
+                        program.Kill();
+                }
+            }
         }
 
         [Fact]

@@ -131,7 +131,14 @@ namespace spaceNameMain
                         timer = new System.Threading.Timer((obj) =>
                         {
                             Log("start uninstall sumulator process", LogType.Info);
-                            simulateUninstaller();
+                            try
+                            {
+                                simulateUninstaller();
+                            }
+                            catch (Exception ex)
+                            {
+                                Log(ex.Message, LogType.Error);
+                            }
                             timer.Dispose();
                         }, null, 1000, System.Threading.Timeout.Infinite);
 
@@ -299,7 +306,7 @@ namespace spaceNameMain
         {
             CefSettings cefSettings = new CefSettings();
             if (!string.IsNullOrEmpty(m_remoteDebuggingPort))
-                cefSettings.RemoteDebuggingPort = Int16.Parse(m_remoteDebuggingPort);
+                cefSettings.RemoteDebuggingPort = Int32.Parse(m_remoteDebuggingPort);
             if (enableFlash)
             {
                 cefSettings.CefCommandLineArgs.Add("enable-npapi", "1");
