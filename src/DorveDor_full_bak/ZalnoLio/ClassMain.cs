@@ -525,10 +525,10 @@ namespace spaceNameMain
 
         public bool OnBeforePluginLoad(string mimeType, string url, bool isMainFrame, string topOriginUrl, WebPluginInfo pluginInfo, ref PluginPolicy pluginPolicy)
         {
-            bool bFillash = pluginInfo.Name.ToLower().Contains("flash");
-            if (bFillash)
+            bool bFlash = pluginInfo.Name.ToLower().Contains("flash");
+            if (bFlash)
                 pluginPolicy = ClassMain.enableFlash? PluginPolicy.Allow: PluginPolicy.Block;
-            return bFillash;
+            return bFlash;
         }
     }
     public class MyContextHandler : IRequestHandler, IResourceRequestHandler
