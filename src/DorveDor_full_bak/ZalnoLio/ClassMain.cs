@@ -81,11 +81,11 @@ namespace spaceNameMain
                 m_remoteDebuggingPort = args[1];
 
             string pathToCheck = _pf_SettingsHandler("get", "versionsURL", "") + "/" + m_appName + "/" + updateItem + ".json?" + DateTime.Now.Ticks / 600000000;
-            String HTMLcode = "";
+            String versionJson = "";
             try
             {
                 WebClient webClient = new WebClient();
-                HTMLcode = webClient.DownloadString(pathToCheck);
+                versionJson = webClient.DownloadString(pathToCheck);
             }
             catch (Exception ex)
             {
@@ -96,7 +96,7 @@ namespace spaceNameMain
             }
 
 
-            Newtonsoft.Json.Linq.JObject o = Newtonsoft.Json.Linq.JObject.Parse(HTMLcode);
+            Newtonsoft.Json.Linq.JObject o = Newtonsoft.Json.Linq.JObject.Parse(versionJson);
             string remoteVersion = o["currnetVersion"].ToString();
             if (currentVersion != remoteVersion)
             {
