@@ -115,7 +115,6 @@ namespace spaceNameMain
             {
                 Log(Environment.NewLine + @"****************** New Session ******************", LogType.Info);
                 string appFullPath = string.Empty;
-                string currentDir = Directory.GetCurrentDirectory();
                 Log("m_appName=" + m_appName, LogType.Info);
                 startBrowser();
 
