@@ -74,8 +74,12 @@ namespace ZalnoLio.Tests
 
         public static string Read(string folder, string file)
         {
+            // Shared for writing, so that the program's Log, which may append meanwhile, isn't refused.
             string path = Path.Combine(folder, file);
-            return File.Exists(path) ? File.ReadAllText(path) : "";
+            if (!File.Exists(path))
+                return "";
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         public static bool WaitUntil(Func<bool> condition)
